@@ -52,6 +52,12 @@ namespace ModelEngine.Tests
             return File.ReadAllLines(file).Skip(1).Select(line => line.Split(',').Select(value => double.Parse(value, CultureInfo.InvariantCulture)).ToArray()).ToArray();
         }
 
+        // The logsum of example/TourModeChoice.py for a tour's values.
+        static double ExampleLogsum(double cars, double driveTime, double transitTime, double walkTime)
+        {
+            return Math.Log(Math.Exp(0.0 - 0.05 * driveTime + 0.8 * cars) + Math.Exp(-1.2 - 0.04 * transitTime) + Math.Exp(-2.0 - 0.08 * walkTime));
+        }
+
         [Fact]
         public void ModeChoiceWritesProbabilitiesAndLogsum()
         {
@@ -66,8 +72,24 @@ namespace ModelEngine.Tests
                 Assert.Equal(1.0, row[1] + row[2] + row[3], 9);
             }
             // Tour 1: cars 1, driveTime 20, transitTime 30, walkTime 60.
-            double expected = Math.Log(Math.Exp(0.0 - 0.05 * 20 + 0.8 * 1) + Math.Exp(-1.2 - 0.04 * 30) + Math.Exp(-2.0 - 0.08 * 60));
-            Assert.Equal(expected, rows[0][4], 9);
+            Assert.Equal(ExampleLogsum(1, 20, 30, 60), rows[0][4], 9);
+        }
+
+        [Fact]
+        public void DestinationChoiceUsesModeChoiceLogsums()
+        {
+            string folder = CopyExample();
+
+            Assert.Equal(0, RunProgram(folder, PythonFolder, "TourDestinationChoice.py", "TourModeChoice.py"));
+
+            double[][] rows = ReadOutput(Path.Combine(folder, "destination_output.csv"));
+            Assert.Equal(3, rows.Length);
+            Assert.DoesNotContain(rows, row => row[1] == 2);
+            // Tour 1: home zone 1, cars 1; zone 1 has employment 200 and skims 5, 10, 15; zone 3 has 300 and 25, 35, 80.
+            double zone1 = 0.7 * ExampleLogsum(1, 5, 10, 15) + Math.Log(200);
+            double zone3 = 0.7 * ExampleLogsum(1, 25, 35, 80) + Math.Log(300);
+            Assert.Equal(1, rows[0][1]);
+            Assert.Equal(Math.Exp(zone1) / (Math.Exp(zone1) + Math.Exp(zone3)), rows[0][2], 9);
         }
 
         [Fact]
@@ -85,6 +107,8 @@ namespace ModelEngine.Tests
         [InlineData(false, "Missing.py")]
         [InlineData(false, "Unknown.py")]
         [InlineData(true, "TourModeChoice.py")]
+        [InlineData(false, "TourDestinationChoice.py")]
+        [InlineData(false, "TourModeChoice.py", "TourModeChoice.py")]
         public void FailuresExitTwo(bool withoutPython, params string[] args)
         {
             string folder = CopyExample();
