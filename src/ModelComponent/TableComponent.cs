@@ -14,7 +14,7 @@ namespace ModelComponent
     /// </summary>
     public abstract class TableComponent : IRunnableComponent
     {
-        #region Public Properties
+        #region Protected Properties
         /// <summary>
         /// The configuration that the component script gives.
         /// </summary>
@@ -23,7 +23,7 @@ namespace ModelComponent
         /// The folder of the component script, against which relative file names resolve.
         /// </summary>
         protected string ScriptFolder { get; }
-        #endregion Public Properties
+        #endregion Protected Properties
 
         /// <summary>
         /// Create a component from its script's configuration.
@@ -36,7 +36,7 @@ namespace ModelComponent
             ScriptFolder = scriptFolder;
         }
 
-        #region Public Methods
+        #region Methods
         /// <summary>
         /// Computes the component's result and writes its output file.
         /// </summary>
@@ -81,7 +81,7 @@ namespace ModelComponent
             lines.AddRange(rows.Select(row => string.Join(",", row.Select(value => value.ToString("R", CultureInfo.InvariantCulture)))));
             File.WriteAllLines(FilePath(key), lines);
         }
-        #endregion Public Methods
+        #endregion Methods
 
         #region Private Methods
         string FilePath(string key)
