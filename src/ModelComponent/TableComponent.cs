@@ -14,16 +14,8 @@ namespace ModelComponent
     /// </summary>
     public abstract class TableComponent : IRunnableComponent
     {
-        #region Protected Properties
-        /// <summary>
-        /// The configuration that the component script gives.
-        /// </summary>
-        protected JsonElement Configuration { get; }
-        /// <summary>
-        /// The folder of the component script, against which relative file names resolve.
-        /// </summary>
-        protected string ScriptFolder { get; }
-        #endregion Protected Properties
+        readonly JsonElement configuration;
+        readonly string scriptFolder;
 
         /// <summary>
         /// Create a component from its script's configuration.
@@ -32,8 +24,8 @@ namespace ModelComponent
         /// <param name="scriptFolder">The folder of the component script.</param>
         protected TableComponent(JsonElement configuration, string scriptFolder)
         {
-            Configuration = configuration;
-            ScriptFolder = scriptFolder;
+            this.configuration = configuration;
+            this.scriptFolder = scriptFolder;
         }
 
         #region Methods
@@ -84,9 +76,12 @@ namespace ModelComponent
         #endregion Methods
 
         #region Private Methods
+        /// <summary>
+        /// Resolves the file that the configuration names under key against the script's folder.
+        /// </summary>
         string FilePath(string key)
         {
-            return Path.Combine(ScriptFolder, Configuration.GetProperty(key).GetString());
+            return Path.Combine(scriptFolder, configuration.GetProperty(key).GetString());
         }
         #endregion Private Methods
     }

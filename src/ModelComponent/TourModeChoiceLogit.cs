@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -47,7 +48,7 @@ namespace ModelComponent
             {
                 double[] utilities = Utilities(tour);
                 double logsum = LogSum(utilities);
-                rows.Add(new[] { tour["id"] }.Concat(utilities.Select(u => System.Math.Exp(u - logsum))).Append(logsum));
+                rows.Add(new[] { tour["id"] }.Concat(utilities.Select(u => Math.Exp(u - logsum))).Append(logsum));
             }
             WriteTable("outputFile", new[] { "id" }.Concat(alternatives).Append("logsum"), rows);
             return 0;
