@@ -13,7 +13,7 @@ namespace ModelEngine
 {
     public class ModelEngineMain
     {
-        #region Population state report
+        #region Static Initialization
         private static readonly ILog log;
         private static readonly string defaultRelPathToScripts;
         // A static constructor is used to initialize any static data, or to perform a particular action that needs to be performed once only.
