@@ -79,8 +79,7 @@ namespace ModelEngine
                     logsumUser.TourModeChoiceLogsum = tourModeChoiceLogsumModel as TourModeChoiceLogit;
                 }
                 int result = runnableComponent.Run();
-                string fileLabel = Path.GetFileNameWithoutExtension(saveFileSpec);
-                Console.Write($"{fileLabel} run result = {result}");
+                Console.Write($"{Path.GetFileNameWithoutExtension(saveFileSpec)} run result = {result}");
                 return result;
             }
             catch (Exception ex)
