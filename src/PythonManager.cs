@@ -61,7 +61,7 @@ namespace ModelEngine
             }
             // The script path is passed without its extension, for example C:\m\trip.py becomes
             // "C:\m\trip"; ScriptManager.py is resolved relative to the working directory.
-            startInfo.Arguments = "ScriptManager.py" + " \"" + Path.Combine(Path.GetDirectoryName(ComponentScriptFileSpec), Path.GetFileNameWithoutExtension(ComponentScriptFileSpec)) + "\"";
+            startInfo.Arguments = "ScriptManager.py \"" + Path.Combine(Path.GetDirectoryName(ComponentScriptFileSpec), Path.GetFileNameWithoutExtension(ComponentScriptFileSpec)) + "\"";
             return startInfo;
         }
 
@@ -108,7 +108,7 @@ namespace ModelEngine
         }
 
         /// <summary>
-        /// Commences running of commponent script from configuration contained in the file.
+        /// Commences running of component script from configuration contained in the file.
         /// </summary>
         /// <param name="filespec">The file spec of the .py script to run.</param>
         /// <param name="pathToScripts">The path to look for a save for the component script</param>
